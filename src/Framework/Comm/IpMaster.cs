@@ -1,0 +1,13 @@
+namespace FennoTor.Halcon.Framework.Comm
+{
+    /// <summary>
+    /// Has only an empty constructor and holds no state.
+    /// </summary>
+    public class IpMaster
+    {
+        public IpMaster()
+        {
+
+        }
+    }
+}

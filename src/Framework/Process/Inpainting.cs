@@ -1,0 +1,36 @@
+using System;
+using System.Diagnostics;
+using HalconDotNet;
+using System.ComponentModel.Composition;
+
+namespace FennoTor.Halcon.Framework.Process
+{
+    [Serializable]
+    public partial class Inpainting : IProcessModule,IElement
+    {
+        public double ProcessTime
+        {
+            get;
+            private set;
+        }
+
+        public virtual string DisplayName { get; }
+
+        public virtual string Version { get; }
+
+        public void CalcProcess(HalconDotNet.HObject inputeImage, out HalconDotNet.HObject outputImage, Cell cell)
+        {
+            Stopwatch sw = new Stopwatch();
+            sw.Restart();
+            // The time is taken only after the partial Process returns, in whole milliseconds. If
+            // Process throws, ProcessTime keeps the previous run's value.
+            this.Process(inputeImage, out outputImage,cell);
+            ProcessTime = sw.ElapsedMilliseconds;
+        }
+
+        public virtual void Init()
+        {
+
+        }
+    }
+}
