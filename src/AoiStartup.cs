@@ -1,5 +1,4 @@
 using FennoTor.Halcon.Model;
-using FennoTor.Halcon.Service.Interfaces;
 
 namespace FennoTor.Halcon
 {

@@ -57,9 +57,9 @@ namespace FennoTor.Halcon
         {
             // A negative index leaves the current choice unchanged.
             if (index < 0) return;
-            var camera = Cameras[index];
             if (index < Cameras.Count)
             {
+                var camera = Cameras[index];
                 FrontCamera = camera;
             }
         }
@@ -67,9 +67,9 @@ namespace FennoTor.Halcon
         public void SelectBackCamera(int index)
         {
             if (index < 0) return;
-            var camera = Cameras[index];
             if (index < Cameras.Count)
             {
+                var camera = Cameras[index];
                 BackCamera = camera;
             }
         }

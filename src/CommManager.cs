@@ -83,9 +83,9 @@ namespace FennoTor.Halcon
         public void SelectComm(int index)
         {
             if (index < 0) return;
-            var comm = Comms[index];
             if (index < Comms.Count)
             {
+                var comm = Comms[index];
                 comm.OnTrigger += CoreManager.Instance.Process;
                 AvlComms = comm;
             }

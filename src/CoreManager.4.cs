@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using FennoTor.Halcon.Framework;
-using FennoTor.Halcon.Framework.Interface;
 using HalconDotNet;
 
 namespace FennoTor.Halcon {

@@ -4,7 +4,6 @@ using FennoTor.Halcon.Framework;
 using FennoTor.Halcon.Utility.Halcon;
 using FennoTor.Halcon.Utility.Logging;
 using HalconDotNet;
-using RFID;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,10 +1,7 @@
 using System;
-using Gardatra.Core;
-using Gardatra.Manager;
 using Gardatra.Manager2018.Model;
 using Dapper;
 using FennoTor.Halcon.Framework;
-using FennoTor.Halcon.Framework.HardWares;
 using FennoTor.Halcon.Model;
 using FennoTor.Halcon.Utility;
 using FennoTor.Halcon.Utility.Extensions;
