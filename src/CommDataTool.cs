@@ -174,28 +174,28 @@ namespace FennoTor.Halcon
 
                         if (cMsg[i2].Special1 != -1)
                         {
-                            CommConfig.ReceiveMsgSetting.Special1 = cMsg[i2].Special1.ToString();
+                            CommConfig.SendMsgSetting.Special1 = cMsg[i2].Special1.ToString();
                         }
                         else
                         {
-                            CommConfig.ReceiveMsgSetting.Special1 = "";
+                            CommConfig.SendMsgSetting.Special1 = "";
                         }
 
                         if (cMsg[i2].Special2 != -1)
                         {
-                            CommConfig.ReceiveMsgSetting.Special2 = cMsg[i2].Special2.ToString();
+                            CommConfig.SendMsgSetting.Special2 = cMsg[i2].Special2.ToString();
                         }
                         else
                         {
-                            CommConfig.ReceiveMsgSetting.Special2 = "";
+                            CommConfig.SendMsgSetting.Special2 = "";
                         }
                         if (cMsg[i2].Special3 != -1)
                         {
-                            CommConfig.ReceiveMsgSetting.Special3 = cMsg[i2].Special3.ToString();
+                            CommConfig.SendMsgSetting.Special3 = cMsg[i2].Special3.ToString();
                         }
                         else
                         {
-                            CommConfig.ReceiveMsgSetting.Special3 = "";
+                            CommConfig.SendMsgSetting.Special3 = "";
                         }
                     }
                 }
@@ -302,25 +302,25 @@ namespace FennoTor.Halcon
                     cMsg2.ColorPosition = int.Parse(CommConfig.SendMsgSetting.ColorPosition);
                     cMsg2.ResultPosition = int.Parse(CommConfig.SendMsgSetting.ResultPosition);
 
-                    if (!string.IsNullOrEmpty(CommConfig.ReceiveMsgSetting.Special1))
+                    if (!string.IsNullOrEmpty(CommConfig.SendMsgSetting.Special1))
                     {
-                        cMsg2.Special1 = int.Parse(CommConfig.ReceiveMsgSetting.Special1);
+                        cMsg2.Special1 = int.Parse(CommConfig.SendMsgSetting.Special1);
                     }
                     else
                     {
                         cMsg2.Special1 = -1;
                     }
-                    if (!string.IsNullOrEmpty(CommConfig.ReceiveMsgSetting.Special2))
+                    if (!string.IsNullOrEmpty(CommConfig.SendMsgSetting.Special2))
                     {
-                        cMsg2.Special2 = int.Parse(CommConfig.ReceiveMsgSetting.Special2);
+                        cMsg2.Special2 = int.Parse(CommConfig.SendMsgSetting.Special2);
                     }
                     else
                     {
                         cMsg2.Special2 = -1;
                     }
-                    if (!string.IsNullOrEmpty(CommConfig.ReceiveMsgSetting.Special3))
+                    if (!string.IsNullOrEmpty(CommConfig.SendMsgSetting.Special3))
                     {
-                        cMsg2.Special3 = int.Parse(CommConfig.ReceiveMsgSetting.Special3);
+                        cMsg2.Special3 = int.Parse(CommConfig.SendMsgSetting.Special3);
                     }
                     else
                     {
