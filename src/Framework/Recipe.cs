@@ -92,6 +92,7 @@ namespace FennoTor.Halcon.Framework
                 ((MainLightStainFunction == null) ? null : MainLightStainFunction)?.Init();
                 ((MainDarkStainFunction == null) ? null : MainDarkStainFunction)?.Init();
                 ((MainChamferFunction == null) ? null : MainChamferFunction)?.Init();
+                ((MainBackgroundFunction == null) ? null : MainBackgroundFunction)?.Init();
                 ((MainChippingFunction == null) ? null : MainChippingFunction)?.Init();
                 ((MainTemplateFunction == null) ? null : MainTemplateFunction)?.Init();
                 ((MainWhitePointFunction == null) ? null : MainWhitePointFunction)?.Init();
