@@ -3,10 +3,10 @@
 # under Mono and Xvfb, and prints "N passed, N failed" last.
 set -u
 cd "$(dirname "$0")/.."
-dotnet build FennoTor.Halcon.slnx -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
+dotnet build FennoTor.Halcon.slnx -v q -nologo && dotnet build stubs/SqlServer -c Release -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
 export AOI_SQL_PORT=$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1",0)); print(s.getsockname()[1])')
 data=$(mktemp -d)
-dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll --port "$AOI_SQL_PORT" --data "$data" --schema src/Ado/Net/Schema.sql > "$data/server.log" 2>&1 &
+dotnet stubs/SqlServer/bin/Release/SqlServer.dll --port "$AOI_SQL_PORT" --data "$data" --schema src/Ado/Net/Schema.sql > "$data/server.log" 2>&1 &
 server=$!
 for i in $(seq 50); do grep -q listening "$data/server.log" 2>/dev/null && break; sleep 0.2; done
 xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/FennoTor.Halcon.Tests.dll -noshadow -xml "$data/results.xml"
