@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using Dapper;
 using System.IO;
 using System.Reflection;
 using FennoTor.Halcon.Constant;
@@ -37,6 +41,33 @@ namespace FennoTor.Halcon.Tests
             Config.Instance.ContorlCenterIp = SqlServer;
             Config.Instance.SaveConfig();
             return dir;
+        }
+
+        /// <summary>
+        /// New CoreManager, CommManager and CameraManager, so no link or handler of an earlier
+        /// test is still joined to them.
+        /// </summary>
+        public static void NewManagers()
+        {
+            foreach (Type type in new[] { typeof(CoreManager), typeof(CommManager), typeof(CameraManager) })
+            {
+                type.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+        }
+
+        /// <summary>
+        /// Runs SQL on the stand-in database and returns its first result set.
+        /// </summary>
+        public static List<T> Sql<T>(string sql, object param = null, string database = "GardatraCellsDB")
+        {
+            using var conn = new SqlConnection(ConnectionString(database));
+            return conn.Query<T>(sql, param).ToList();
+        }
+
+        public static int Sql(string sql, object param = null, string database = "GardatraCellsDB")
+        {
+            using var conn = new SqlConnection(ConnectionString(database));
+            return conn.Execute(sql, param);
         }
 
         public static string SqlServer => "127.0.0.1," + (Environment.GetEnvironmentVariable("AOI_SQL_PORT") ?? "14330");

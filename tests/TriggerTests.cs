@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using FennoTor.Halcon.Framework;
 using HalconDotNet;
@@ -23,7 +22,7 @@ namespace FennoTor.Halcon.Tests
         public void TriggerLinesComeBackGradedByTheImagesOfTheCameraFolder()
         {
             string dir = TestEnv.WithDatabase();
-            NewManagers();
+            TestEnv.NewManagers();
             string camera = Directory.CreateDirectory(Path.Combine(dir, "camera")).FullName;
             WriteImage(camera, "1.bmp", part: true, mark: true);
             WriteImage(camera, "2.png", part: true, mark: false);
@@ -47,10 +46,10 @@ namespace FennoTor.Halcon.Tests
             CommConfig.LocIP = "127.0.0.1";
             CommConfig.LocPort = FreePort().ToString();
 
+            TestEnv.Sql("DELETE FROM FuncNameId; DELETE FROM Cells");
+            int code = TestEnv.Sql<int>("INSERT INTO FuncNameId (Classification, FuncName, Priority) VALUES ('Print', 'DarkSpots', 3) SELECT CAST(SCOPE_IDENTITY() as int)")[0];
+
             AoiStartup.Init();
-            // What GetFuncNameId makes of a FuncNameId row (Id 12, Priority 3) for this part; the
-            // database may not be running.
-            core.opDic["Print.DarkSpots"] = "12|3";
             var states = new List<SorterStatusType>();
             core.OnSorterStateChanged += s => { lock (states) states.Add(s); };
             Assert.True(CameraManager.Instance.OpenFrontCamera());
@@ -61,12 +60,15 @@ namespace FennoTor.Halcon.Tests
                 var reader = new StreamReader(client.GetStream());
                 var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
 
-                Assert.Equal("7,2,0,012|003", Send(writer, reader, "7"));
+                Assert.Equal($"7,2,0,{code:D3}|003", Send(writer, reader, "7"));
                 Assert.Equal("8,1,0,", Send(writer, reader, "8"));
                 Assert.Equal("9,2,0,", Send(writer, reader, "9"));
                 Assert.True(SpinWait.SpinUntil(() => { lock (states) return states.Count == 6; }, 10000));
                 Assert.Equal(Enumerable.Repeat(new[] { SorterStatusType.FrontEvaluation, SorterStatusType.FrontReady }, 3).SelectMany(s => s), states);
                 Assert.True(SpinWait.SpinUntil(() => Files(dir, "Front", "A") == 1 && Files(dir, "Front", "Print") == 1 && Files(dir, "Front") == 1, 10000));
+
+                // Each finished part is a row in Cells.
+                Assert.Equal(new[] { $"7 2 {code:D3}|003", "8 1 ", "9 2 " }, TestEnv.Sql<(int, int, string)>("SELECT CellId, Quality, NgType FROM Cells ORDER BY Id").Select(r => $"{r.Item1} {r.Item2} {r.Item3}"));
 
                 CommManager.Instance.SendPhotoCompletionSignal();
                 Assert.Equal("PhotoFinished", reader.ReadLine());
@@ -84,7 +86,7 @@ namespace FennoTor.Halcon.Tests
         public void UseNewCommLinkAndCameraByIndexAnswerATrigger()
         {
             string dir = TestEnv.WithDatabase();
-            NewManagers();
+            TestEnv.NewManagers();
             string camera = Directory.CreateDirectory(Path.Combine(dir, "camera")).FullName;
             WriteImage(camera, "only.png", part: true, mark: true);
             Config.Instance.UseNewComm = true;
@@ -132,7 +134,7 @@ namespace FennoTor.Halcon.Tests
         public void AnEmptySlotIsNgWithRoiErrorOneAndNoDetectorRuns()
         {
             TestEnv.Fresh();
-            NewManagers();
+            TestEnv.NewManagers();
             CoreManager core = CoreManager.Instance;
             core.Recipe = new Recipe
             {
@@ -158,7 +160,7 @@ namespace FennoTor.Halcon.Tests
         public void ARecipeWithPlugInPartsComesBackWithItsParameters()
         {
             string dir = TestEnv.Fresh();
-            NewManagers();
+            TestEnv.NewManagers();
             CoreManager core = CoreManager.Instance;
             BrightPartRoi roi = core.Plugins.RoiFunctions.OfType<BrightPartRoi>().Single();
             DarkSpotPrint print = core.Plugins.PrintFunctions.OfType<DarkSpotPrint>().Single();
@@ -174,18 +176,6 @@ namespace FennoTor.Halcon.Tests
             Assert.Equal(150, Assert.IsType<BrightPartRoi>(loaded.MainRoiFunction).Threshold);
             Assert.Equal(2.5, Assert.IsType<DarkSpotPrint>(loaded.MainPrintFunction).MaxDarkPercent);
             Assert.False(loaded.EnablePrint);
-        }
-
-        /// <summary>
-        /// New CoreManager, CommManager and CameraManager, so no link or handler of an earlier
-        /// test is still joined to them.
-        /// </summary>
-        private static void NewManagers()
-        {
-            foreach (Type type in new[] { typeof(CoreManager), typeof(CommManager), typeof(CameraManager) })
-            {
-                type.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            }
         }
 
         /// <summary>
