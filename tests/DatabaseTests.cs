@@ -36,10 +36,10 @@ namespace FennoTor.Halcon.Tests
             core.Init();
 
             Assert.Equal(new Dictionary<string, string> { ["Print.DarkSpots"] = $"{id}|4" }, core.opDic);
-            Assert.Equal(new Dictionary<string, string> { ["Print.DarkSpots"] = "印刷" }, Private(core, "_opSaveName"));
+            Assert.Equal(new Dictionary<string, string> { ["Print.DarkSpots"] = "印刷" }, Parts.Private("_opSaveName"));
             Assert.Equal(2, core.opPriority["Print"].Priority);
-            Assert.Equal(true, Private(core, "_useAlgorithmThreadTimeLimit"));
-            Assert.Equal(750, Private(core, "_algorithmThreadTimeLimit"));
+            Assert.Equal(true, Parts.Private("_useAlgorithmThreadTimeLimit"));
+            Assert.Equal(750, Parts.Private("_algorithmThreadTimeLimit"));
         }
 
         [Fact]
@@ -193,9 +193,6 @@ namespace FennoTor.Halcon.Tests
             Assert.Equal("CommonCommunicationDll", CommManager.Instance.AvlComms.DisplayName);
             Assert.Equal("5020", CommConfig.LocPort);
         }
-
-        private static object Private(CoreManager core, string name) =>
-            typeof(CoreManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(core);
 
         private static string StandInServer() =>
             Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "stubs", "SqlServer", "bin", "Release", "SqlServer.dll"));

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FennoTor.Halcon.Framework;
 using FennoTor.Halcon.Framework.Comm;
-using HalconDotNet;
 using Xunit;
 
 namespace FennoTor.Halcon.Tests
@@ -11,17 +10,6 @@ namespace FennoTor.Halcon.Tests
     /// </summary>
     public class SelectionTests
     {
-        class Camera : IFrameGrabber
-        {
-            public string DisplayName => "test camera";
-            public bool IsCameraOn => false;
-            public bool EnableGrab { get; set; }
-            public bool Grabing { get; set; }
-            public bool OpenCamera() => true;
-            public bool CloseCamera() => true;
-            public HObject GrabImage() => null;
-        }
-
         class Link : IComm
         {
             public string DisplayName => "test link";
@@ -42,8 +30,8 @@ namespace FennoTor.Halcon.Tests
             List<IComm> composedLinks = links.Comms;
             try
             {
-                var front = new Camera();
-                var back = new Camera();
+                var front = new Grabber();
+                var back = new Grabber();
                 cameras.Cameras = new List<IFrameGrabber> { front, back };
                 cameras.SelectFrontCamera(0);
                 cameras.SelectBackCamera(1);
