@@ -78,13 +78,16 @@ namespace FennoTor.Halcon.Tests
             Config.Instance.UseContorlCenter = true;
             // The control centre has no table for line 2.
             Config.Instance.IntLineNumber = 2;
+            Config.Instance.SaveConfig();
             var cell = new Cell { CellId = 5, Quality = 2 };
 
             SqlAoi.OnProcessFinishedAddCell(cell, new[] { new AutoResetEvent(false) }, 0);
 
             Assert.True(cell.Id > 0);
-            Assert.True(SpinWait.SpinUntil(() => !Config.Instance.UseContorlCenter, 10000));
-            Assert.Contains("<UseContorlCenter>false</UseContorlCenter>", File.ReadAllText(Path.Combine(Config.AppDataPath, "Config.xml")));
+            // The flag is cleared before SaveConfig writes the file, so wait for the file itself.
+            string file = Path.Combine(Config.AppDataPath, "Config.xml");
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(file) && ReadShared(file).Contains("<UseContorlCenter>false</UseContorlCenter>"), 10000));
+            Assert.False(Config.Instance.UseContorlCenter);
 
             Config.Instance.ConnectionString = TestEnv.ConnectionString("NoSuchDatabase");
             Assert.Equal(-1, SqlAoi.InsertCellToDataSet(new Cell()));
@@ -192,6 +195,12 @@ namespace FennoTor.Halcon.Tests
             CommManager.Instance.Initialize();
             Assert.Equal("CommonCommunicationDll", CommManager.Instance.AvlComms.DisplayName);
             Assert.Equal("5020", CommConfig.LocPort);
+        }
+
+        private static string ReadShared(string file)
+        {
+            try { return File.ReadAllText(file); }
+            catch (IOException) { return ""; }
         }
 
         private static string StandInServer() =>
