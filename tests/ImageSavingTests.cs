@@ -16,8 +16,6 @@ namespace FennoTor.Halcon.Tests
     /// </summary>
     public class ImageSavingTests
     {
-        const string NoDatabase = "Data Source=127.0.0.1,1;Initial Catalog=x;User ID=sa;Password=x;Connect Timeout=1";
-
         static string Root;
 
         static void Prepare(int formType, int saveImgType)
@@ -25,7 +23,7 @@ namespace FennoTor.Halcon.Tests
             string dir = TestEnv.Fresh();
             Root = Path.Combine(dir, "Front");
             Config c = Config.Instance;
-            c.ConnectionString = NoDatabase;
+            c.ConnectionString = Parts.NoDatabase;
             c.SaveImageFrontPath = Root;
             c.SaveImageFrontEnable = true;
             c.SaveImageFrontAll = true;

@@ -23,6 +23,8 @@ namespace StandInPlugins
         /// </summary>
         private int _grabbed;
 
+        private static readonly string[] ImageExtensions = { ".bmp", ".png", ".jpg", ".jpeg" };
+
         public string DisplayName => "FolderCamera";
 
         public bool IsCameraOn { get; private set; }
@@ -62,7 +64,7 @@ namespace StandInPlugins
         {
             if (!IsCameraOn || !EnableGrab || !Directory.Exists(Folder)) return null;
             string[] files = Directory.GetFiles(Folder)
-                .Where(f => new[] { ".bmp", ".png", ".jpg", ".jpeg" }.Contains(Path.GetExtension(f).ToLowerInvariant()))
+                .Where(f => ImageExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
                 .OrderBy(f => f, StringComparer.Ordinal).ToArray();
             if (files.Length == 0) return null;
             Grabing = true;

@@ -136,10 +136,11 @@ namespace SqlServerStandIn
                 case Op.Nop:
                     return new StmtResult();
             }
-            var r = Query(Handle(Catalog), st.Text, pars);
+            var db = Handle(Catalog);
+            var r = Query(db, st.Text, pars);
             if (r.Names == null && st.Dml)
             {
-                r.Count = raw.sqlite3_changes(Handle(Catalog));
+                r.Count = raw.sqlite3_changes(db);
             }
             return r;
         }
