@@ -2153,6 +2153,17 @@ namespace FennoTor.Halcon
                     }
                 }
             }
+            if (Config.Instance.SaveZoomImage)
+            {
+                try
+                {
+                    SaveZoomImage(originImage);
+                }
+                catch (Exception e)
+                {
+                    Log.Debug("Save Images Error :" + e.ToString());
+                }
+            }
             Log.Info($"Front Quality = {cell.Quality}");
             Log.Info($"Front Color = {cell.ColorClass}");
             // Forces a collection and waits for finalizers, so dropped HALCON objects release

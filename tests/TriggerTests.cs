@@ -131,6 +131,56 @@ namespace FennoTor.Halcon.Tests
         }
 
         [Fact]
+        public void ATriggeredPartLeavesOneZoomImageOnlyWithSaveZoomImageOn()
+        {
+            string cwd = Directory.GetCurrentDirectory();
+            foreach (bool on in new[] { true, false })
+            {
+                string dir = TestEnv.Fresh();
+                TestEnv.NewManagers();
+                string camera = Directory.CreateDirectory(Path.Combine(dir, "camera")).FullName;
+                WriteImage(camera, "1.bmp", part: true, mark: false);
+                Config.Instance.ConnectionString = Parts.NoDatabase;
+                Config.Instance.SaveZoomImage = on;
+                Config.Instance.FrontCameraDeviceId = camera;
+                Config.Instance.DefaultFrontCameraName = "FolderCamera";
+                Config.Instance.DefaultCommName = "CommonCommunicationDll";
+                Config.Instance.SaveConfig();
+                CommConfig.LocIP = "127.0.0.1";
+                CommConfig.LocPort = FreePort().ToString();
+                AoiStartup.Init();
+                Cell done = null;
+                CoreManager.Instance.OnFrontProcessFinished += (c, events, index) => { done = c; events[index].Set(); };
+                CameraManager.Instance.OpenFrontCamera();
+                // The zoom image is saved under ZoomImage in the current folder.
+                Directory.SetCurrentDirectory(dir);
+                try
+                {
+                    Assert.True(CommManager.Instance.OpenComm());
+                    using var client = new TcpClient(CommConfig.LocIP, int.Parse(CommConfig.LocPort)) { ReceiveTimeout = 20000 };
+                    Assert.Equal("4,1,0,", Send(new StreamWriter(client.GetStream()) { AutoFlush = true }, new StreamReader(client.GetStream()), "4"));
+                    // TotalTime is set last, after the savers.
+                    Assert.True(SpinWait.SpinUntil(() => done?.TotalTime > 0, 10000));
+
+                    string[] zoom = Directory.Exists("ZoomImage") ? Directory.GetFiles("ZoomImage") : new string[0];
+                    Assert.Equal(on ? 1 : 0, zoom.Length);
+                    if (on)
+                    {
+                        Assert.Equal(".jpeg", Path.GetExtension(zoom[0]));
+                        HOperatorSet.ReadImage(out HObject image, zoom[0]);
+                        Assert.Equal(new[] { 512, 512 }, new[] { image.Width, image.Height });
+                    }
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(cwd);
+                    CommManager.Instance.CloseComm();
+                    CameraManager.Instance.CloseFrontCamera();
+                }
+            }
+        }
+
+        [Fact]
         public void AnEmptySlotIsNgWithRoiErrorOneAndNoDetectorRuns()
         {
             TestEnv.Fresh();
