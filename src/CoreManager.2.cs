@@ -1915,6 +1915,9 @@ namespace FennoTor.Halcon
                     // no detector was enabled.
                     cell.Quality = 1; //OK
                 }
+                // Camera queues run FrontProcess on their own workers at once (MakeNewAsyncProcess),
+                // and they share the one early-warning history, so one part at a time updates it.
+                lock (_dicEarlyWarning)
                 if (Config.Instance.UseEarlyWarning)
                 {
                     bool earlyWarning = false;

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -116,6 +117,38 @@ namespace FennoTor.Halcon.Tests
 
                 Assert.Equal(new[] { 5, 1, 1, 2 }, new[] { second.CellId, second.recipeIndex, second.windowIndex, second.Quality });
                 Assert.Equal(new[] { 6, 0, 0, 1 }, new[] { first.CellId, first.recipeIndex, first.windowIndex, first.Quality });
+            }
+            finally
+            {
+                core.DisposeAsyncProcess();
+                Collect(core, false);
+            }
+        }
+
+        [Fact]
+        public void BothCameraQueuesAtOnceWithEarlyWarningGradeEachPartByItsRecipe()
+        {
+            CoreManager core = InitMultiCamera("two.rcp");
+            Config.Instance.UseEarlyWarning = true;
+            // Mode 1 on a line that has run a while: each part counts a shared history of 200000 OK results.
+            Config.Instance.EarlyWarningMode = 1;
+            Config.Instance.EarlyWarningSingleNg = false;
+            Config.Instance.EarlyWarningN = 1000000;
+            Config.Instance.EarlyWarningM = 1000000;
+            ((Dictionary<string, Queue<int>>)Parts.Private("_dicEarlyWarning")).Add("NG", new Queue<int>(new int[200000]));
+            Collect(core, true);
+            try
+            {
+                core.InitAsyncProcessForMultiCameras();
+                for (int id = 0; id < 200; id += 2)
+                {
+                    core._listAsyncProcessImage1.Enqueue(new AsyncProcessImage(id, Parts.Image()));
+                    core._listAsyncProcessImage2.Enqueue(new AsyncProcessImage(id + 1, Parts.Image()));
+                }
+                Cell[] cells = Enumerable.Range(0, 200).Select(_ => Next()).OrderBy(c => c.CellId).ToArray();
+
+                // The first camera's recipe passes every part, the second's fails every part.
+                Assert.Equal(Enumerable.Range(0, 200).Select(id => id % 2 == 0 ? 1 : 2), cells.Select(c => c.Quality));
             }
             finally
             {
