@@ -75,7 +75,7 @@ namespace FennoTor.Halcon
             MsgSetting msgSetting = null;
             try
             {
-                using (var sr = new StreamReader(path))
+                using (var sr = new StreamReader(path, Encoding.Default))
                 {
                     // Ends at end of file, where ReadLine returns null, or at the first truly
                     // empty line. Lines after that are never read.

@@ -255,11 +255,13 @@ namespace FennoTor.Halcon
                                 // The NG flag is read only after Process has set it on the shared
                                 // cell. The code is appended only if opDic has an entry for
                                 // "Category.DisplayName"; a detector that flags NG without an
-                                // entry adds no code.
+                                // entry adds no code. Each detector thread appends under a lock
+                                // on the cell, so codes of detectors finishing at once are all kept.
                                 if (cell.PrintNG)
                                 {
                                     if (opDic.ContainsKey("Print." + recipeForDetect.MainPrintFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -306,6 +308,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("Print2." + recipeForDetect.MainPrint2Function.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -348,6 +351,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("CA." + recipeForDetect.MainCAFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -391,6 +395,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("Chipping." + recipeForDetect.MainChippingFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -434,6 +439,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("Background." + recipeForDetect.MainBackgroundFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -476,6 +482,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("Chamfer." + recipeForDetect.MainChamferFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -518,6 +525,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("LightStain." + recipeForDetect.MainLightStainFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -561,6 +569,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -603,6 +612,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("Template." + recipeForDetect.MainTemplateFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -646,6 +656,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -690,6 +701,7 @@ namespace FennoTor.Halcon
 
                                     if (opDic.ContainsKey("FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -733,6 +745,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("Edge." + recipeForDetect.MainEdgeFunction.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -776,6 +789,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -819,6 +833,7 @@ namespace FennoTor.Halcon
                                    {
                                        if (opDic.ContainsKey("SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName))
                                        {
+                                           lock (cell)
                                            if (cell.NgType == "")
                                            {
                                                cell.NgType = opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -862,6 +877,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -905,6 +921,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -948,6 +965,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -994,6 +1012,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (cell.SurfaceDetection6NG)
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -1037,6 +1056,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -1080,6 +1100,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -1123,6 +1144,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -1167,6 +1189,7 @@ namespace FennoTor.Halcon
                                 {
                                     if (opDic.ContainsKey("SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName))
                                     {
+                                        lock (cell)
                                         if (cell.NgType == "")
                                         {
                                             cell.NgType = opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
@@ -1242,7 +1265,7 @@ namespace FennoTor.Halcon
 
                 // Only-one-NG mode keeps just the defect whose base-type name has the lowest
                 // Priority in opPriority. Priorities of 999 or more are never chosen. On a tie,
-                // the first in this checking order wins. These checks use Recipe, not
+                // the first in this checking order wins. These checks use the part's recipe,
                 // recipeForDetect.
                 if (Config.Instance.bOnlyOneNg == true)
                 {
@@ -1255,9 +1278,9 @@ namespace FennoTor.Halcon
                     int level = -1;
                     string strNameEn = "";
                     string algorithmNameEn = "";
-                    if (Recipe.MainRoiFunction != null && cell.RoiNg)
+                    if (recipeForDetect.MainRoiFunction != null && cell.RoiNg)
                     {
-                        string fns = Recipe.MainRoiFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainRoiFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1265,13 +1288,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainRoiFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainRoiFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainColorFunction != null && cell.ColorNG)
+                    if (recipeForDetect.MainColorFunction != null && cell.ColorNG)
                     {
-                        string fns = Recipe.MainColorFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainColorFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1279,13 +1302,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainColorFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainColorFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainCAFunction != null && cell.CANG)
+                    if (recipeForDetect.MainCAFunction != null && cell.CANG)
                     {
-                        string fns = Recipe.MainCAFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainCAFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1293,13 +1316,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainCAFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainCAFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainLightStainFunction != null && cell.SurfaceNG)
+                    if (recipeForDetect.MainLightStainFunction != null && cell.SurfaceNG)
                     {
-                        string fns = Recipe.MainLightStainFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainLightStainFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1307,13 +1330,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainLightStainFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainLightStainFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainDarkStainFunction != null && cell.DarkStainNG)
+                    if (recipeForDetect.MainDarkStainFunction != null && cell.DarkStainNG)
                     {
-                        string fns = Recipe.MainDarkStainFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainDarkStainFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1321,13 +1344,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainDarkStainFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainDarkStainFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainPrintFunction != null && cell.PrintNG)
+                    if (recipeForDetect.MainPrintFunction != null && cell.PrintNG)
                     {
-                        string fns = Recipe.MainPrintFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainPrintFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1335,13 +1358,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainPrintFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainPrintFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainPrint2Function != null && cell.Print2NG)
+                    if (recipeForDetect.MainPrint2Function != null && cell.Print2NG)
                     {
-                        string fns = Recipe.MainPrint2Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainPrint2Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1349,13 +1372,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainPrint2Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainPrint2Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainChippingFunction != null && cell.ChippingNG)
+                    if (recipeForDetect.MainChippingFunction != null && cell.ChippingNG)
                     {
-                        string fns = Recipe.MainChippingFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainChippingFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1363,13 +1386,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainChippingFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainChippingFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainChamferFunction != null && cell.ChamferNG)
+                    if (recipeForDetect.MainChamferFunction != null && cell.ChamferNG)
                     {
-                        string fns = Recipe.MainChamferFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainChamferFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1377,13 +1400,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainChamferFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainChamferFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainBackgroundFunction != null && cell.BackgroundNG)
+                    if (recipeForDetect.MainBackgroundFunction != null && cell.BackgroundNG)
                     {
-                        string fns = Recipe.MainBackgroundFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainBackgroundFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1391,13 +1414,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainBackgroundFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainBackgroundFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainTemplateFunction != null && cell.TemplateNG)
+                    if (recipeForDetect.MainTemplateFunction != null && cell.TemplateNG)
                     {
-                        string fns = Recipe.MainTemplateFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainTemplateFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1405,13 +1428,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainTemplateFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainTemplateFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainWhitePointFunction != null && cell.WhitePointNG)
+                    if (recipeForDetect.MainWhitePointFunction != null && cell.WhitePointNG)
                     {
-                        string fns = Recipe.MainWhitePointFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainWhitePointFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1419,13 +1442,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainWhitePointFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainWhitePointFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainFingerWidthFunction != null && cell.FingerWidthNG)
+                    if (recipeForDetect.MainFingerWidthFunction != null && cell.FingerWidthNG)
                     {
-                        string fns = Recipe.MainFingerWidthFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainFingerWidthFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1433,13 +1456,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainFingerWidthFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainFingerWidthFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainEdgeFunction != null && cell.EdgeNG)
+                    if (recipeForDetect.MainEdgeFunction != null && cell.EdgeNG)
                     {
-                        string fns = Recipe.MainEdgeFunction.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainEdgeFunction.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1447,13 +1470,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainEdgeFunction.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainEdgeFunction.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection1Function != null && cell.SurfaceDetection1NG)
+                    if (recipeForDetect.MainSurfaceDetection1Function != null && cell.SurfaceDetection1NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection1Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection1Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1461,13 +1484,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection1Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection1Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection2Function != null && cell.SurfaceDetection2NG)
+                    if (recipeForDetect.MainSurfaceDetection2Function != null && cell.SurfaceDetection2NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection2Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection2Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1475,13 +1498,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection2Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection2Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection3Function != null && cell.SurfaceDetection3NG)
+                    if (recipeForDetect.MainSurfaceDetection3Function != null && cell.SurfaceDetection3NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection3Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection3Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1489,13 +1512,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection3Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection3Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection4Function != null && cell.SurfaceDetection4NG)
+                    if (recipeForDetect.MainSurfaceDetection4Function != null && cell.SurfaceDetection4NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection4Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection4Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1503,13 +1526,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection4Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection4Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection5Function != null && cell.SurfaceDetection5NG)
+                    if (recipeForDetect.MainSurfaceDetection5Function != null && cell.SurfaceDetection5NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection5Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection5Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1517,13 +1540,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection5Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection5Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection6Function != null && cell.SurfaceDetection6NG)
+                    if (recipeForDetect.MainSurfaceDetection6Function != null && cell.SurfaceDetection6NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection6Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection6Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1531,13 +1554,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection6Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection6Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection7Function != null && cell.SurfaceDetection7NG)
+                    if (recipeForDetect.MainSurfaceDetection7Function != null && cell.SurfaceDetection7NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection7Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection7Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1545,13 +1568,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection7Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection7Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection8Function != null && cell.SurfaceDetection8NG)
+                    if (recipeForDetect.MainSurfaceDetection8Function != null && cell.SurfaceDetection8NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection8Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection8Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1559,13 +1582,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection8Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection8Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection9Function != null && cell.SurfaceDetection9NG)
+                    if (recipeForDetect.MainSurfaceDetection9Function != null && cell.SurfaceDetection9NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection9Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection9Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1573,13 +1596,13 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection9Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection9Function.GetType().Name;
                             }
                         }
                     }
-                    if (Recipe.MainSurfaceDetection10Function != null && cell.SurfaceDetection10NG)
+                    if (recipeForDetect.MainSurfaceDetection10Function != null && cell.SurfaceDetection10NG)
                     {
-                        string fns = Recipe.MainSurfaceDetection10Function.GetType().BaseType.Name;
+                        string fns = recipeForDetect.MainSurfaceDetection10Function.GetType().BaseType.Name;
                         if (opPriority.ContainsKey(fns))
                         {
                             if (opPriority[fns].Priority < maxPriority)
@@ -1587,7 +1610,7 @@ namespace FennoTor.Halcon
                                 maxPriority = opPriority[fns].Priority;
                                 level = opPriority[fns].ProLevel;
                                 strNameEn = opPriority[fns].NameEn;
-                                algorithmNameEn = Recipe.MainSurfaceDetection10Function.GetType().Name;
+                                algorithmNameEn = recipeForDetect.MainSurfaceDetection10Function.GetType().Name;
                             }
                         }
                     }
@@ -1618,14 +1641,14 @@ namespace FennoTor.Halcon
                         {
                             // RoiNg is cleared without releasing an image, because the ROI result
                             // image stays in use as FrontRoiImage.
-                            if (Recipe.MainRoiFunction != null && cell.RoiNg)
+                            if (recipeForDetect.MainRoiFunction != null && cell.RoiNg)
                             {
                                 if (strNameEn != "Roi")
                                 {
                                     cell.RoiNg = false;
                                 }
                             }
-                            if (Recipe.MainColorFunction != null && cell.ColorNG)
+                            if (recipeForDetect.MainColorFunction != null && cell.ColorNG)
                             {
                                 if (strNameEn != "Color")
                                 {
@@ -1633,7 +1656,7 @@ namespace FennoTor.Halcon
                                     cell.ColorImg = null;
                                 }
                             }
-                            if (Recipe.MainCAFunction != null && cell.CANG)
+                            if (recipeForDetect.MainCAFunction != null && cell.CANG)
                             {
                                 if (strNameEn != "CA")
                                 {
@@ -1641,7 +1664,7 @@ namespace FennoTor.Halcon
                                     cell.CAImg = null;
                                 }
                             }
-                            if (Recipe.MainLightStainFunction != null && cell.SurfaceNG)
+                            if (recipeForDetect.MainLightStainFunction != null && cell.SurfaceNG)
                             {
                                 if (strNameEn != "LightStain")
                                 {
@@ -1649,7 +1672,7 @@ namespace FennoTor.Halcon
                                     cell.StainImg = null;
                                 }
                             }
-                            if (Recipe.MainDarkStainFunction != null && cell.DarkStainNG)
+                            if (recipeForDetect.MainDarkStainFunction != null && cell.DarkStainNG)
                             {
                                 if (strNameEn != "DarkStain")
                                 {
@@ -1657,7 +1680,7 @@ namespace FennoTor.Halcon
                                     cell.StainImg2 = null;
                                 }
                             }
-                            if (Recipe.MainPrintFunction != null && cell.PrintNG)
+                            if (recipeForDetect.MainPrintFunction != null && cell.PrintNG)
                             {
                                 if (strNameEn != "Print")
                                 {
@@ -1665,7 +1688,7 @@ namespace FennoTor.Halcon
                                     cell.PrintImg = null;
                                 }
                             }
-                            if (Recipe.MainPrint2Function != null && cell.Print2NG)
+                            if (recipeForDetect.MainPrint2Function != null && cell.Print2NG)
                             {
                                 if (strNameEn != "Print2")
                                 {
@@ -1673,7 +1696,7 @@ namespace FennoTor.Halcon
                                     cell.PrintImg2 = null;
                                 }
                             }
-                            if (Recipe.MainChippingFunction != null && cell.ChippingNG)
+                            if (recipeForDetect.MainChippingFunction != null && cell.ChippingNG)
                             {
                                 if (strNameEn != "Chipping")
                                 {
@@ -1681,7 +1704,7 @@ namespace FennoTor.Halcon
                                     cell.ChippingImg = null;
                                 }
                             }
-                            if (Recipe.MainChamferFunction != null && cell.ChamferNG)
+                            if (recipeForDetect.MainChamferFunction != null && cell.ChamferNG)
                             {
                                 if (strNameEn != "Chamfer")
                                 {
@@ -1689,7 +1712,7 @@ namespace FennoTor.Halcon
                                     cell.ChamferImg = null;
                                 }
                             }
-                            if (Recipe.MainBackgroundFunction != null && cell.BackgroundNG)
+                            if (recipeForDetect.MainBackgroundFunction != null && cell.BackgroundNG)
                             {
                                 if (strNameEn != "IBackground")
                                 {
@@ -1697,7 +1720,7 @@ namespace FennoTor.Halcon
                                     cell.BackgroundImg = null;
                                 }
                             }
-                            if (Recipe.MainTemplateFunction != null && cell.TemplateNG)
+                            if (recipeForDetect.MainTemplateFunction != null && cell.TemplateNG)
                             {
                                 if (strNameEn != "Template")
                                 {
@@ -1705,7 +1728,7 @@ namespace FennoTor.Halcon
                                     cell.TemplateImg = null;
                                 }
                             }
-                            if (Recipe.MainWhitePointFunction != null && cell.WhitePointNG)
+                            if (recipeForDetect.MainWhitePointFunction != null && cell.WhitePointNG)
                             {
                                 if (strNameEn != "WhitePoint")
                                 {
@@ -1713,7 +1736,7 @@ namespace FennoTor.Halcon
                                     cell.WhitePointImg = null;
                                 }
                             }
-                            if (Recipe.MainFingerWidthFunction != null && cell.FingerWidthNG)
+                            if (recipeForDetect.MainFingerWidthFunction != null && cell.FingerWidthNG)
                             {
                                 if (strNameEn != "FingerWidth")
                                 {
@@ -1721,7 +1744,7 @@ namespace FennoTor.Halcon
                                     cell.FingerWidthImg = null;
                                 }
                             }
-                            if (Recipe.MainEdgeFunction != null && cell.EdgeNG)
+                            if (recipeForDetect.MainEdgeFunction != null && cell.EdgeNG)
                             {
                                 if (strNameEn != "Edge")
                                 {
@@ -1729,7 +1752,7 @@ namespace FennoTor.Halcon
                                     cell.EdgeImg = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection1Function != null && cell.SurfaceDetection1NG)
+                            if (recipeForDetect.MainSurfaceDetection1Function != null && cell.SurfaceDetection1NG)
                             {
                                 if (strNameEn != "SurfaceDetection1")
                                 {
@@ -1737,7 +1760,7 @@ namespace FennoTor.Halcon
                                     cell.SurfaceDetection1Img = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection2Function != null && cell.SurfaceDetection2NG)
+                            if (recipeForDetect.MainSurfaceDetection2Function != null && cell.SurfaceDetection2NG)
                             {
                                 if (strNameEn != "SurfaceDetection2")
                                 {
@@ -1745,7 +1768,7 @@ namespace FennoTor.Halcon
                                     cell.SurfaceDetection2Img = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection3Function != null && cell.SurfaceDetection3NG)
+                            if (recipeForDetect.MainSurfaceDetection3Function != null && cell.SurfaceDetection3NG)
                             {
                                 if (strNameEn != "SurfaceDetection3")
                                 {
@@ -1753,7 +1776,7 @@ namespace FennoTor.Halcon
                                     cell.SurfaceDetection3Img = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection4Function != null && cell.SurfaceDetection4NG)
+                            if (recipeForDetect.MainSurfaceDetection4Function != null && cell.SurfaceDetection4NG)
                             {
                                 if (strNameEn != "SurfaceDetection4")
                                 {
@@ -1761,7 +1784,7 @@ namespace FennoTor.Halcon
                                     cell.SurfaceDetection4Img = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection5Function != null && cell.SurfaceDetection5NG)
+                            if (recipeForDetect.MainSurfaceDetection5Function != null && cell.SurfaceDetection5NG)
                             {
                                 if (strNameEn != "SurfaceDetection5")
                                 {
@@ -1769,7 +1792,7 @@ namespace FennoTor.Halcon
                                     cell.SurfaceDetection5Img = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection6Function != null && cell.SurfaceDetection6NG)
+                            if (recipeForDetect.MainSurfaceDetection6Function != null && cell.SurfaceDetection6NG)
                             {
                                 if (strNameEn != "SurfaceDetection6")
                                 {
@@ -1777,7 +1800,7 @@ namespace FennoTor.Halcon
                                     cell.SurfaceDetection6Img = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection7Function != null && cell.SurfaceDetection7NG)
+                            if (recipeForDetect.MainSurfaceDetection7Function != null && cell.SurfaceDetection7NG)
                             {
                                 if (strNameEn != "SurfaceDetection7")
                                 {
@@ -1785,7 +1808,7 @@ namespace FennoTor.Halcon
                                     cell.SurfaceDetection7Img = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection8Function != null && cell.SurfaceDetection8NG)
+                            if (recipeForDetect.MainSurfaceDetection8Function != null && cell.SurfaceDetection8NG)
                             {
                                 if (strNameEn != "SurfaceDetection8")
                                 {
@@ -1793,7 +1816,7 @@ namespace FennoTor.Halcon
                                     cell.SurfaceDetection8Img = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection9Function != null && cell.SurfaceDetection9NG)
+                            if (recipeForDetect.MainSurfaceDetection9Function != null && cell.SurfaceDetection9NG)
                             {
                                 if (strNameEn != "SurfaceDetection9")
                                 {
@@ -1801,7 +1824,7 @@ namespace FennoTor.Halcon
                                     cell.SurfaceDetection9Img = null;
                                 }
                             }
-                            if (Recipe.MainSurfaceDetection10Function != null && cell.SurfaceDetection10NG)
+                            if (recipeForDetect.MainSurfaceDetection10Function != null && cell.SurfaceDetection10NG)
                             {
                                 if (strNameEn != "SurfaceDetection10")
                                 {
@@ -2062,8 +2085,9 @@ namespace FennoTor.Halcon
                 Log.Error("Front Process Error:" + e.Message);
                 // For any other failure, the ROI image is disposed and replaced with a clone of
                 // the original. Listeners and saving therefore always get an image the cell owns.
-                // The part is graded NG.
-                cell.FrontRoiImage?.Dispose();
+                // The part is graded NG. When the ROI image is the original itself (no ROI step),
+                // it belongs to the caller and is not disposed.
+                if (cell.FrontRoiImage != originImage) cell.FrontRoiImage?.Dispose();
                 cell.FrontRoiImage = originImage.Clone();
                 cell.Quality = 2;
             }

@@ -329,7 +329,8 @@ namespace FennoTor.Halcon {
                 filePath = folder + System.IO.Path.DirectorySeparatorChar + (System.IO.Directory.GetFiles(folder).Length + 1);
 
             } else if (cell.Quality == 2) {
-                Recipe recipe = Instance.Recipe;
+                // The recipe the part was inspected with, as FrontProcess picks it.
+                Recipe recipe = Config.Instance.IsMultiRecipe && Config.Instance.FormNum > 1 && cell.recipeIndex >= 0 && cell.recipeIndex < Config.Instance.FormNum ? Instance.RecipesForMultiCamera[cell.recipeIndex] : Instance.Recipe;
                 if (cell.RoiNg) {
                     // The folder name comes from _opSaveName under the key "category.DisplayName"
                     // of the recipe's main function. If the key is missing, the fixed category

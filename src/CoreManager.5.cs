@@ -62,7 +62,8 @@ namespace FennoTor.Halcon
                 }
                 else if (cell.Quality == 2)
                 {
-                    Recipe recipe = Instance.Recipe;
+                    // The recipe the part was inspected with, as FrontProcess picks it.
+                    Recipe recipe = Config.Instance.IsMultiRecipe && Config.Instance.FormNum > 1 && cell.recipeIndex >= 0 && cell.recipeIndex < Config.Instance.FormNum ? Instance.RecipesForMultiCamera[cell.recipeIndex] : Instance.Recipe;
                     if (cell.RoiNg)
                     {
                         filePath = $"{Config.Instance.SaveImageFrontPath}{Path.DirectorySeparatorChar}{timePath}{(_opSaveName.ContainsKey("Roi." + recipe.MainRoiFunction?.DisplayName) ? _opSaveName["Roi." + recipe.MainRoiFunction?.DisplayName] : "Roi")}";
@@ -205,7 +206,7 @@ namespace FennoTor.Halcon
         {
             DateTime now = DateTime.Now;
             if (!Directory.Exists(Config.Instance.SaveImageBackPath)) Directory.CreateDirectory(Config.Instance.SaveImageBackPath);
-            string fileName = Config.Instance.SaveImageBackPath + "\\" + string.Format("{0:D4}{1:D2}{2:D2}-{3:D2}{4:D2}{5:D2}", now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
+            string fileName = Config.Instance.SaveImageBackPath + "\\" + string.Format("{0:D4}{1:D2}{2:D2}-{3:D2}{4:D2}{5:D2}{6:D3}", now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, now.Millisecond);
             long totalspace = GetHardDiskSpace(Path.GetFullPath(Config.Instance.SaveImageBackPath));//计算磁盘总大小
             long freespace = GetHardDiskFreeSpace(Path.GetFullPath(Config.Instance.SaveImageBackPath));//计算磁盘剩余大小
             if (1.0 * freespace / totalspace < 0.2) return;
@@ -289,6 +290,7 @@ namespace FennoTor.Halcon
 
 
             HOperatorSet.WriteImage(zoomImage, "jpeg", 0, path);
+            zoomImage.Dispose();
 
             return true;
         }
@@ -343,7 +345,7 @@ namespace FennoTor.Halcon
 
         public void LoadRecipeXml(string path)
         {
-            FileStream fs = new FileStream(path, FileMode.Open);
+            using FileStream fs = new FileStream(path, FileMode.Open);
 
             BinaryFormatter bf = new BinaryFormatter();
 
@@ -578,7 +580,7 @@ namespace FennoTor.Halcon
             {
                 using (IDbConnection con = new SqlConnection(Config.Instance.ConnectionString))
                 {
-                    model = con.Query<Model.Config>("SELECT * FROM Config WHERE Key = @Key", new { Key = key }).First();
+                    model = con.Query<Model.Config>("SELECT * FROM Config WHERE [Key] = @Key", new { Key = key }).First();
                 }
             }
             catch (Exception)

@@ -445,15 +445,16 @@ namespace FennoTor.Halcon
                     new SqlConnection(Config.Instance.ConnectionString);
 
                 // Keys are "Classification.FuncName" and values pack the id and priority as
-                // "Id|Priority". ToDictionary throws on a duplicate key, and the empty catch then
-                // leaves opDic as it was, so a duplicate row or a failed connection silently keeps
-                // the previous table.
+                // "Id|Priority". ToDictionary throws on a duplicate key, and the catch then logs
+                // and leaves opDic as it was, so a duplicate row or a failed connection keeps the
+                // previous table.
                 opDic = sqlCon.Query<FuncNameId>("SELECT * from FuncNameId ", null, null, true, null, null)
                     .ToDictionary(p => $"{p.Classification}.{p.FuncName}",
                         p => $"{p.Id.ToString()}|{p.Priority.ToString()}");
             }
             catch (Exception)
             {
+                Log.Error("Failed to read table FuncNameId");
             }
 
             #endregion
@@ -467,13 +468,14 @@ namespace FennoTor.Halcon
                     new SqlConnection(Config.Instance.ConnectionString);
 
                 // Only rows with Type = 0 are loaded. A duplicate "Classification.FuncName" or a
-                // database error is swallowed, and _opSaveName keeps its previous contents.
+                // database error is logged, and _opSaveName keeps its previous contents.
                 _opSaveName = sqlCon.Query<RcpShowName>("SELECT * from RcpShowName where Type = 0", null, null, true, null, null)
                     .ToDictionary(p => $"{p.Classification}.{p.FuncName}",
                         p => p.ShowName);
             }
             catch (Exception)
             {
+                Log.Error("Failed to read table RcpShowName");
             }
 
             #endregion
@@ -487,7 +489,7 @@ namespace FennoTor.Halcon
         {
             #region Read table PlPriority
 
-            // Unlike GetFuncNameId, a failure here is logged.
+            // As in GetFuncNameId, a failure here is logged.
             try
             {
                 using IDbConnection sqlCon =

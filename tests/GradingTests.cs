@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using FennoTor.Halcon.Framework;
@@ -87,15 +88,17 @@ namespace FennoTor.Halcon.Tests
     {
         public bool Ng = true;
         public int Delay;
+        [NonSerialized] public Barrier Gate;
         public override string DisplayName => "DarkMarks";
-        public override void Process(HObject i, out HObject o, Cell c) { Thread.Sleep(Delay); c.PrintNG = Ng; o = i; }
+        public override void Process(HObject i, out HObject o, Cell c) { Thread.Sleep(Delay); Gate?.SignalAndWait(); c.PrintNG = Ng; o = i; }
     }
 
     class Chips : Chipping
     {
         public bool Ng = true;
+        public Barrier Gate;
         public override string DisplayName => "Chips";
-        public override void Process(HObject i, out HObject o, Cell c) { c.ChippingNG = Ng; o = i; }
+        public override void Process(HObject i, out HObject o, Cell c) { Gate?.SignalAndWait(); c.ChippingNG = Ng; o = i; }
     }
 
     class Fragment : SurfaceDetection10
@@ -139,6 +142,37 @@ namespace FennoTor.Halcon.Tests
         }
 
         [Fact]
+        public void DetectorsFlaggingNgAtTheSameMomentBothKeepTheirCode()
+        {
+            var gate = new Barrier(2);
+            Parts.Fresh(new Recipe { MainPrintFunction = new DarkMarks { Gate = gate }, MainChippingFunction = new Chips { Gate = gate } });
+            CoreManager.Instance.opDic = new Dictionary<string, string> { ["Print.DarkMarks"] = "17|3", ["Chipping.Chips"] = "9|4" };
+
+            for (int id = 0; id < 1000; id++)
+            {
+                Assert.Equal(new[] { "009|004", "017|003" }, Parts.Inspect(id).NgType.Split(',').OrderBy(code => code));
+            }
+        }
+
+        [Fact]
+        public void AFailureAfterTheDetectorsGradesNgAndLeavesTheGrabbedImageWhole()
+        {
+            Parts.Fresh();
+            Config.Instance.UseEarlyWarning = true;
+            Config.Instance.EarlyWarningSingleNg = true;
+            Parts.Inspect(1);
+            Config.Instance.EarlyWarningSingleNg = false; // the per-category history has no "NG" queue
+            HObject grabbed = Parts.Image();
+
+            Cell cell = Parts.Inspect(2, image: grabbed);
+
+            Assert.Equal(2, cell.Quality);
+            Assert.True(grabbed.IsInitialized());
+            Assert.True(cell.FrontRoiImage.IsInitialized());
+            Assert.NotSame(grabbed, cell.FrontRoiImage);
+        }
+
+        [Fact]
         public void IsPrioritySignsTheNgWithTheSmallestSecondCode()
         {
             Parts.Fresh(new Recipe { MainColorFunction = new Tint(), MainPrintFunction = new DarkMarks() });
@@ -148,10 +182,16 @@ namespace FennoTor.Halcon.Tests
             Assert.Equal(12, Parts.Inspect().SignId);
         }
 
-        [Fact]
-        public void OnlyOneNgKeepsTheNgOfLowestPriorityAndItOutranksThePancake()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void OnlyOneNgKeepsTheNgOfLowestPriorityAndItOutranksThePancake(bool cameraRecipe)
         {
-            Parts.Fresh(new Recipe { MainPrintFunction = new DarkMarks(), MainChippingFunction = new Chips() });
+            var recipe = new Recipe { MainPrintFunction = new DarkMarks(), MainChippingFunction = new Chips() };
+            Parts.Fresh(cameraRecipe ? new Recipe() : recipe);
+            CoreManager.Instance.RecipesForMultiCamera = new List<Recipe> { new Recipe(), recipe };
+            Config.Instance.IsMultiRecipe = cameraRecipe;
+            Config.Instance.FormNum = 2;
             Config.Instance.bOnlyOneNg = true;
             Config.Instance.UseFY5400L = true;
             CoreManager.Instance.opPriority = new Dictionary<string, PlPriority>
@@ -162,7 +202,7 @@ namespace FennoTor.Halcon.Tests
             CoreManager.Instance._panCakeNg = true;
             CoreManager.Instance._panCakeNgDate = DateTime.Now;
 
-            Cell cell = Parts.Inspect();
+            Cell cell = Parts.Inspect(cell: new Cell { recipeIndex = 1 });
 
             Assert.Equal(2, cell.Quality);
             Assert.True(cell.ChippingNG);

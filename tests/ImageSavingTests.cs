@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -84,6 +85,23 @@ namespace FennoTor.Halcon.Tests
 
             string shift = ShiftFolder();
             Assert.Equal(Sorted(P(shift, "A", "1.bmp"), P(shift, "A", "2.bmp"), P(shift, "Color", "1.bmp"), P(shift, "发白", "1.bmp"), P(shift, "红片", "1.bmp")), Saved());
+        }
+
+        [Theory]
+        [InlineData(-1, 1)]
+        [InlineData(7, 0)]
+        public void ASecondCameraPartIsFiledUnderTheSaveNameOfItsOwnRecipe(int formType, int saveImgType)
+        {
+            Prepare(formType, saveImgType);
+            Config.Instance.IsMultiRecipe = true;
+            Config.Instance.FormNum = 2;
+            CoreManager.Instance.RecipesForMultiCamera = new List<Recipe> { new Recipe(), new Recipe { MainPrintFunction = new DarkMarks() } };
+            Parts.Private("_opSaveName", new Dictionary<string, string> { ["Print.DarkMarks"] = "印字" });
+
+            Run(new Cell { CellId = 6, recipeIndex = 1 });
+
+            Parts.Private("_opSaveName", new Dictionary<string, string>());
+            Assert.Equal("印字", Path.GetFileName(Path.GetDirectoryName(Saved().Single())));
         }
 
         [Fact]

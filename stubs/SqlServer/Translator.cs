@@ -128,6 +128,11 @@ namespace SqlServerStandIn
                     k = new Tok('q', "\"" + k.T[1..^1].Replace("\"", "\"\"") + "\"");
                 }
                 string u = k.T.Trim('"').ToUpperInvariant();
+                if (k.K == 'i' && u == "KEY" && !(t.Where(x => x.K != 'w').Select(x => x.T.ToUpperInvariant()).LastOrDefault() is "PRIMARY" or "FOREIGN"))
+                {
+                    // KEY is reserved in T-SQL: as a name it must be bracketed.
+                    throw new SqlError(156, "Incorrect syntax near the keyword 'Key'.");
+                }
                 if ((k.K == 'i' || k.K == 'q') && u == "DBO" && i + 1 < st.Count && st[i + 1].T == ".")
                 {
                     i++;

@@ -47,13 +47,16 @@ namespace FennoTor.Halcon.Ado.Net
         {
             // Counts are zeroed in place rather than the list being cleared, so the keyed slots
             // stay aligned with StatDatabaseQualityKeyList.
-            foreach (var item in _cellStatList)
+            lock (_cellStatListlock)
             {
-                item.Count = 0;
-                item.Proportion = 0;
+                foreach (var item in _cellStatList)
+                {
+                    item.Count = 0;
+                    item.Proportion = 0;
+                }
+                _total = 0;
+                _totalBack = 0;
             }
-            _total = 0;
-            _totalBack = 0;
         }
 
         /// <summary>
@@ -198,10 +201,10 @@ namespace FennoTor.Halcon.Ado.Net
             if (_cellStatList.Count == 0) return;
             // A BackQuality of 0 is neither counted nor added to the denominator.
             if (cell.BackQuality == 0) return;
-            _totalBack += 1;
             int n = Config.Instance.StatDatabaseQualityKeyList.Length;
             lock (_cellStatListlock)
             {
+                _totalBack += 1;
                 for (int i = 0; i < n; i++)
                 {
                     // Back defect codes are stored negated, so a key of 3 matches BackQuality -3.
