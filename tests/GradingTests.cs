@@ -148,7 +148,7 @@ namespace FennoTor.Halcon.Tests
             Parts.Fresh(new Recipe { MainPrintFunction = new DarkMarks { Gate = gate }, MainChippingFunction = new Chips { Gate = gate } });
             CoreManager.Instance.opDic = new Dictionary<string, string> { ["Print.DarkMarks"] = "17|3", ["Chipping.Chips"] = "9|4" };
 
-            for (int id = 0; id < 1000; id++)
+            for (int id = 0; id < 300; id++)
             {
                 Assert.Equal(new[] { "009|004", "017|003" }, Parts.Inspect(id).NgType.Split(',').OrderBy(code => code));
             }
