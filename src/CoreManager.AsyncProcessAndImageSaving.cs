@@ -183,13 +183,13 @@ namespace FennoTor.Halcon {
             string filePath = Config.Instance.SaveImageFrontPath + "\\" + string.Format("{0:D4}{1:D2}{2:D2}-{3:D2}{4:D2}{5:D2}{6:D3}", now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, now.Millisecond);
 
             //硬盘的容量
-            long hardDiaskSize = GetHardDiskSpace(System.IO.Path.GetFullPath(Config.Instance.SaveImageFrontPath));
+            long hardDiskSize = GetHardDiskSpace(System.IO.Path.GetFullPath(Config.Instance.SaveImageFrontPath));
             //硬盘的剩余容量
-            long hardDiaskFreeSize = GetHardDiskFreeSpace(System.IO.Path.GetFullPath(Config.Instance.SaveImageFrontPath));
+            long hardDiskFreeSize = GetHardDiskFreeSpace(System.IO.Path.GetFullPath(Config.Instance.SaveImageFrontPath));
             // Saving is skipped when less than 20% of the drive is free. Example: 500 GB total and
             // 90 GB free gives 0.18, so nothing is saved. When both sizes are 0 the ratio is NaN,
             // the comparison is false, and saving goes ahead.
-            if (1.0 * hardDiaskFreeSize / hardDiaskSize < 0.2)
+            if (1.0 * hardDiskFreeSize / hardDiskSize < 0.2)
                 return;
 
             string folder = null;
@@ -290,12 +290,12 @@ namespace FennoTor.Halcon {
 
 
             //硬盘的容量
-            long hardDiaskSize = GetHardDiskSpace(System.IO.Path.GetFullPath(Config.Instance.SaveImageFrontPath));
+            long hardDiskSize = GetHardDiskSpace(System.IO.Path.GetFullPath(Config.Instance.SaveImageFrontPath));
             //硬盘的剩余容量
-            long hardDiaskFreeSize = GetHardDiskFreeSpace(System.IO.Path.GetFullPath(Config.Instance.SaveImageFrontPath));
+            long hardDiskFreeSize = GetHardDiskFreeSpace(System.IO.Path.GetFullPath(Config.Instance.SaveImageFrontPath));
             // Same 20% rule as SaveFrontImage. IsHarddiskFull is set on every call, so it clears
             // itself once space is freed.
-            if (1.0 * hardDiaskFreeSize / hardDiaskSize < 0.2) {
+            if (1.0 * hardDiskFreeSize / hardDiskSize < 0.2) {
                 IsHarddiskFull = true;
                 return;
             } else {

@@ -69,7 +69,7 @@ namespace FennoTor.Halcon.Constant
         /// <summary>
         /// Shift boundary at 20:30; the date part is fixed.
         /// </summary>
-        public static DateTime NihgtTime = new DateTime(2020, 1, 1, 20, 30, 0);
+        public static DateTime NightTime = new DateTime(2020, 1, 1, 20, 30, 0);
 
     }
 }

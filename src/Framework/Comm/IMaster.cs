@@ -6,9 +6,9 @@ namespace FennoTor.Halcon.Framework.Comm
     interface IMaster
     {
         /// <summary>
-        /// IsOnPooling reports whether Polling is active.
+        /// IsOnPolling reports whether Polling is active.
         /// </summary>
-        bool IsOnPooling { get; }
+        bool IsOnPolling { get; }
         void Polling();
         void StopPolling();
     }

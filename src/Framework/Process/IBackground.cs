@@ -36,11 +36,11 @@ namespace FennoTor.Halcon.Framework.Process
         /// Elapsed time is truncated to whole milliseconds; if Process throws, ProcessTime is not
         /// updated.
         /// </summary>
-        public void CalcProcess(HObject inputeImage, out HObject outputImage, Cell cell)
+        public void CalcProcess(HObject inputImage, out HObject outputImage, Cell cell)
         {
             Stopwatch watch = new Stopwatch();
             watch.Restart();
-            Process(inputeImage, out outputImage, cell);
+            Process(inputImage, out outputImage, cell);
             this.ProcessTime = watch.ElapsedMilliseconds;
         }
         /// <summary>
@@ -74,11 +74,11 @@ namespace FennoTor.Halcon.Framework.Process
         /// <summary>
         /// Same timing wrapper as IBackground; a step shorter than 1 ms records 0.
         /// </summary>
-        public void CalcProcess(HObject inputeImage, out HObject outputImage, Cell cell)
+        public void CalcProcess(HObject inputImage, out HObject outputImage, Cell cell)
         {
             Stopwatch watch = new Stopwatch();
             watch.Restart();
-            Process(inputeImage, out outputImage, cell);
+            Process(inputImage, out outputImage, cell);
             this.ProcessTime = watch.ElapsedMilliseconds;
         }
         public virtual void Init()
@@ -114,11 +114,11 @@ namespace FennoTor.Halcon.Framework.Process
             get;
         }
 
-        public void CalcProcess(HObject inputeImage, out HObject outputImage, Cell cell)
+        public void CalcProcess(HObject inputImage, out HObject outputImage, Cell cell)
         {
             Stopwatch watch = new Stopwatch();
             watch.Restart();
-            Process(inputeImage, out outputImage, cell);
+            Process(inputImage, out outputImage, cell);
             this.ProcessTime = watch.ElapsedMilliseconds;
         }
         public virtual void Init()
@@ -146,11 +146,11 @@ namespace FennoTor.Halcon.Framework.Process
             get;
         }
 
-        public void CalcProcess(HObject inputeImage, out HObject outputImage, Cell cell)
+        public void CalcProcess(HObject inputImage, out HObject outputImage, Cell cell)
         {
             Stopwatch watch = new Stopwatch();
             watch.Restart();
-            Process(inputeImage, out outputImage, cell);
+            Process(inputImage, out outputImage, cell);
             this.ProcessTime = watch.ElapsedMilliseconds;
         }
         public virtual void Init()
@@ -178,11 +178,11 @@ namespace FennoTor.Halcon.Framework.Process
             get;
         }
 
-        public void CalcProcess(HObject inputeImage, out HObject outputImage, Cell cell)
+        public void CalcProcess(HObject inputImage, out HObject outputImage, Cell cell)
         {
             Stopwatch watch = new Stopwatch();
             watch.Restart();
-            Process(inputeImage, out outputImage, cell);
+            Process(inputImage, out outputImage, cell);
             this.ProcessTime = watch.ElapsedMilliseconds;
         }
         public virtual void Init()
@@ -210,13 +210,13 @@ namespace FennoTor.Halcon.Framework.Process
             get;
         }
 
-        public void CalcProcess(HObject inputeImage, out HObject outputImage, Cell cell)
+        public void CalcProcess(HObject inputImage, out HObject outputImage, Cell cell)
         {
             Stopwatch watch = new Stopwatch();
             watch.Restart();
             // Process comes from another part of this partial class, and it must assign
             // outputImage.
-            Process(inputeImage, out outputImage, cell);
+            Process(inputImage, out outputImage, cell);
             this.ProcessTime = watch.ElapsedMilliseconds;
         }
         public virtual void Init()
@@ -244,11 +244,11 @@ namespace FennoTor.Halcon.Framework.Process
             get;
         }
 
-        public void CalcProcess(HObject inputeImage, out HObject outputImage, Cell cell)
+        public void CalcProcess(HObject inputImage, out HObject outputImage, Cell cell)
         {
             Stopwatch watch = new Stopwatch();
             watch.Restart();
-            Process(inputeImage, out outputImage, cell);
+            Process(inputImage, out outputImage, cell);
             this.ProcessTime = watch.ElapsedMilliseconds;
         }
         public virtual void Init()

@@ -18,13 +18,13 @@ namespace FennoTor.Halcon.Framework.Process
 
         public virtual string Version { get; }
 
-        public void CalcProcess(HalconDotNet.HObject inputeImage, out HalconDotNet.HObject outputImage, Cell cell)
+        public void CalcProcess(HalconDotNet.HObject inputImage, out HalconDotNet.HObject outputImage, Cell cell)
         {
             Stopwatch sw = new Stopwatch();
             sw.Restart();
             // The time is taken only after the partial Process returns, in whole milliseconds. If
             // Process throws, ProcessTime keeps the previous value.
-            this.Process(inputeImage, out outputImage,cell);
+            this.Process(inputImage, out outputImage,cell);
             ProcessTime = sw.ElapsedMilliseconds;
         }
 
