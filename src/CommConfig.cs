@@ -387,9 +387,9 @@ namespace FennoTor.Halcon
                     }
 
                     // One line per entry, in list order, which LoadConfig reproduces.
-                    foreach (var ActionSetting in ActionSettings)
+                    foreach (var actionSetting in ActionSettings)
                     {
-                        sw.WriteLine("Index||"+ ActionSetting.Index .ToString()+"||"+ ActionSetting.ActionIndex.ToString());
+                        sw.WriteLine("Index||"+ actionSetting.Index .ToString()+"||"+ actionSetting.ActionIndex.ToString());
                     }
             }
             return true;

@@ -1280,336 +1280,336 @@ namespace FennoTor.Halcon
                     string algorithmNameEn = "";
                     if (recipeForDetect.MainRoiFunction != null && cell.RoiNg)
                     {
-                        string fns = recipeForDetect.MainRoiFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainRoiFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainRoiFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainColorFunction != null && cell.ColorNG)
                     {
-                        string fns = recipeForDetect.MainColorFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainColorFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainColorFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainCAFunction != null && cell.CANG)
                     {
-                        string fns = recipeForDetect.MainCAFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainCAFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainCAFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainLightStainFunction != null && cell.SurfaceNG)
                     {
-                        string fns = recipeForDetect.MainLightStainFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainLightStainFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainLightStainFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainDarkStainFunction != null && cell.DarkStainNG)
                     {
-                        string fns = recipeForDetect.MainDarkStainFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainDarkStainFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainDarkStainFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainPrintFunction != null && cell.PrintNG)
                     {
-                        string fns = recipeForDetect.MainPrintFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainPrintFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainPrintFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainPrint2Function != null && cell.Print2NG)
                     {
-                        string fns = recipeForDetect.MainPrint2Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainPrint2Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainPrint2Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainChippingFunction != null && cell.ChippingNG)
                     {
-                        string fns = recipeForDetect.MainChippingFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainChippingFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainChippingFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainChamferFunction != null && cell.ChamferNG)
                     {
-                        string fns = recipeForDetect.MainChamferFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainChamferFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainChamferFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainBackgroundFunction != null && cell.BackgroundNG)
                     {
-                        string fns = recipeForDetect.MainBackgroundFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainBackgroundFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainBackgroundFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainTemplateFunction != null && cell.TemplateNG)
                     {
-                        string fns = recipeForDetect.MainTemplateFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainTemplateFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainTemplateFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainWhitePointFunction != null && cell.WhitePointNG)
                     {
-                        string fns = recipeForDetect.MainWhitePointFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainWhitePointFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainWhitePointFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainFingerWidthFunction != null && cell.FingerWidthNG)
                     {
-                        string fns = recipeForDetect.MainFingerWidthFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainFingerWidthFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainFingerWidthFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainEdgeFunction != null && cell.EdgeNG)
                     {
-                        string fns = recipeForDetect.MainEdgeFunction.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainEdgeFunction.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainEdgeFunction.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection1Function != null && cell.SurfaceDetection1NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection1Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection1Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection1Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection2Function != null && cell.SurfaceDetection2NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection2Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection2Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection2Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection3Function != null && cell.SurfaceDetection3NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection3Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection3Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection3Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection4Function != null && cell.SurfaceDetection4NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection4Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection4Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection4Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection5Function != null && cell.SurfaceDetection5NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection5Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection5Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection5Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection6Function != null && cell.SurfaceDetection6NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection6Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection6Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection6Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection7Function != null && cell.SurfaceDetection7NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection7Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection7Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection7Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection8Function != null && cell.SurfaceDetection8NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection8Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection8Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection8Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection9Function != null && cell.SurfaceDetection9NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection9Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection9Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection9Function.GetType().Name;
                             }
                         }
                     }
                     if (recipeForDetect.MainSurfaceDetection10Function != null && cell.SurfaceDetection10NG)
                     {
-                        string fns = recipeForDetect.MainSurfaceDetection10Function.GetType().BaseType.Name;
-                        if (opPriority.ContainsKey(fns))
+                        string categoryName = recipeForDetect.MainSurfaceDetection10Function.GetType().BaseType.Name;
+                        if (opPriority.ContainsKey(categoryName))
                         {
-                            if (opPriority[fns].Priority < maxPriority)
+                            if (opPriority[categoryName].Priority < maxPriority)
                             {
-                                maxPriority = opPriority[fns].Priority;
-                                level = opPriority[fns].ProLevel;
-                                strNameEn = opPriority[fns].NameEn;
+                                maxPriority = opPriority[categoryName].Priority;
+                                level = opPriority[categoryName].ProLevel;
+                                strNameEn = opPriority[categoryName].NameEn;
                                 algorithmNameEn = recipeForDetect.MainSurfaceDetection10Function.GetType().Name;
                             }
                         }
@@ -1840,40 +1840,40 @@ namespace FennoTor.Halcon
                 {
                     // Per-part counters for the vendor display, in a fixed order: color, CA,
                     // print, light stain, chamfer, chipping, background and finger width. They are
-                    // rebuilt only when FormShowMode is below 1. Otherwise strListx keeps its last
+                    // rebuilt only when FormShowMode is below 1. Otherwise ngCounts keeps its last
                     // value when it is passed to the show handler.
-                    strListx = new List<int>() { 0, 0, 0, 0, 0, 0, 0, 0 };
+                    ngCounts = new List<int>() { 0, 0, 0, 0, 0, 0, 0, 0 };
                     if (cell?.ColorNG == true)
                     {
-                        strListx[0]++;
+                        ngCounts[0]++;
                     }
                     if (cell?.CANG == true)
                     {
-                        strListx[1]++;
+                        ngCounts[1]++;
                     }
                     if (cell?.PrintNG == true)
                     {
-                        strListx[2]++;
+                        ngCounts[2]++;
                     }
                     if (cell?.SurfaceNG == true)
                     {
-                        strListx[3]++;
+                        ngCounts[3]++;
                     }
                     if (cell?.ChamferNG == true)
                     {
-                        strListx[4]++;
+                        ngCounts[4]++;
                     }
                     if (cell?.ChippingNG == true)
                     {
-                        strListx[5]++;
+                        ngCounts[5]++;
                     }
                     if (cell?.BackgroundNG == true)
                     {
-                        strListx[6]++;
+                        ngCounts[6]++;
                     }
                     if (cell?.FingerWidthNG == true)
                     {
-                        strListx[7]++;
+                        ngCounts[7]++;
                     }
                 }
                 // The part is NG if any detector flag is still set or the pancake flag is set. In
@@ -2120,7 +2120,7 @@ namespace FennoTor.Halcon
                     {
                         AutoResetEvent_List_show[0] = new AutoResetEvent(false);
                         if (delegateEvent_show != null)
-                            ((ProcessFinishedShowImageEventHandler)delegateEvent_show[index]).Invoke(cell.FrontRoiImage, strListx, cell, AutoResetEvent_List_show, index);
+                            ((ProcessFinishedShowImageEventHandler)delegateEvent_show[index]).Invoke(cell.FrontRoiImage, ngCounts, cell, AutoResetEvent_List_show, index);
                         else
                             AutoResetEvent_List_show[0].Set();
                     }

@@ -644,10 +644,10 @@ namespace FennoTor.Halcon
         {
         }
 
-        public RoiFuncException(string message, int i, Exception inner)
+        public RoiFuncException(string message, int typeId, Exception inner)
             : base(message, inner)
         {
-            this.typeid = i;
+            this.typeid = typeId;
         }
     }
 

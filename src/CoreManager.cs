@@ -203,7 +203,7 @@ namespace FennoTor.Halcon
         /// <summary>
         /// Eight slots, all starting at zero.
         /// </summary>
-        private List<int> strListx = new() { 0, 0, 0, 0, 0, 0, 0, 0 };
+        private List<int> ngCounts = new() { 0, 0, 0, 0, 0, 0, 0, 0 };
 
         /// <summary>
         /// Like SorterStatus, the backing field is static while the event belongs to the instance.

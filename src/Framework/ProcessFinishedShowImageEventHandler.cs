@@ -6,5 +6,5 @@ namespace FennoTor.Halcon.Framework
     /// 随机分检流程结束后抛出的事件
     /// </summary>
     /// <param name="cell">cell对象，可以提取检测结果</param>
-    public delegate void ProcessFinishedShowImageEventHandler(HalconDotNet.HObject Image, List<int> strListx, Cell cell, System.Threading.AutoResetEvent[] resetEvent, int index);
+    public delegate void ProcessFinishedShowImageEventHandler(HalconDotNet.HObject Image, List<int> ngCounts, Cell cell, System.Threading.AutoResetEvent[] resetEvent, int index);
 }

@@ -525,57 +525,57 @@ VALUES
                             // Hours are keyed as "yyyy-MM-dd HH:00:00"; an existing row for that
                             // hour is read, deleted and re-inserted with the added minutes.
                             var uptimes = conn.Query<UpTime>(selectsql, new { hour = dt.ToString("yyyy-MM-dd HH:00:00")}).AsList();
-                            int hhh = 0;
+                            int storedDownMinutes = 0;
                             if (uptimes.Count > 0)
                             {
-                                hhh = uptimes[0].HourDownTime;
+                                storedDownMinutes = uptimes[0].HourDownTime;
                                 conn.Execute(deletesql, new { hour = dt.ToString("yyyy-MM-dd HH:00:00") });
                             }
-                            DateTime ndt = new DateTime(dt.Year,dt.Month,dt.Day,dt.Hour,00,00);
-                            DateTime mdt = new DateTime(now.Year, now.Month, now.Day, now.Hour, 00, 00);
+                            DateTime hourStart = new DateTime(dt.Year,dt.Month,dt.Day,dt.Hour,00,00);
+                            DateTime nowHourStart = new DateTime(now.Year, now.Month, now.Day, now.Hour, 00, 00);
                             // The gap spans an hour boundary, so it is split per hour. For
                             // example, from 10:50 to 13:20 gives 10 minutes for 10:00, 60 for
                             // 11:00, 60 for 12:00 and 20 for 13:00.
-                            if (ndt!=mdt)
+                            if (hourStart!=nowHourStart)
                             {
                                 UpTime u = new UpTime();
-                                u.Hour = ndt;
-                                ndt = ndt.AddHours(1);
-                                TimeSpan r = ndt - dt;
-                                // Only the first hour carries minutes already stored; hhh is reset
-                                // so later hours start from zero.
-                                u.HourDownTime = hhh + (int)r.TotalMinutes;
-                                hhh = 0;
+                                u.Hour = hourStart;
+                                hourStart = hourStart.AddHours(1);
+                                TimeSpan r = hourStart - dt;
+                                // Only the first hour carries minutes already stored; storedDownMinutes is
+                                // reset so later hours start from zero.
+                                u.HourDownTime = storedDownMinutes + (int)r.TotalMinutes;
+                                storedDownMinutes = 0;
                                 conn.Execute(insertsql, u);
 
-                                DateTime ydt = new DateTime(dt.Year, dt.Month, dt.Day, dt.Hour, 00, 00).AddHours(1);
-                                while (ndt<mdt)
+                                DateTime loopHourStart = new DateTime(dt.Year, dt.Month, dt.Day, dt.Hour, 00, 00).AddHours(1);
+                                while (hourStart<nowHourStart)
                                 {
-                                    UpTime nu = new UpTime();
-                                    nu.Hour = ndt;
-                                    ndt = ndt.AddHours(1);
-                                    TimeSpan ss = ndt - ydt;
-                                    ydt = ydt.AddHours(1);
-                                    nu.HourDownTime = hhh + (int)ss.TotalMinutes;
-                                    hhh = 0;
-                                    conn.Execute(insertsql, nu);
+                                    UpTime fullHour = new UpTime();
+                                    fullHour.Hour = hourStart;
+                                    hourStart = hourStart.AddHours(1);
+                                    TimeSpan fullHourSpan = hourStart - loopHourStart;
+                                    loopHourStart = loopHourStart.AddHours(1);
+                                    fullHour.HourDownTime = storedDownMinutes + (int)fullHourSpan.TotalMinutes;
+                                    storedDownMinutes = 0;
+                                    conn.Execute(insertsql, fullHour);
                                 }
-                                UpTime nnu = new UpTime();
-                                nnu.Hour = ndt;
-                                TimeSpan sss = now - ndt;
-                                nnu.HourDownTime = hhh + (int)sss.TotalMinutes;
-                                hhh = 0;
-                                conn.Execute(insertsql, nnu);
+                                UpTime lastHour = new UpTime();
+                                lastHour.Hour = hourStart;
+                                TimeSpan lastHourSpan = now - hourStart;
+                                lastHour.HourDownTime = storedDownMinutes + (int)lastHourSpan.TotalMinutes;
+                                storedDownMinutes = 0;
+                                conn.Execute(insertsql, lastHour);
                             }
                             else
                             {
                                 UpTime u = new UpTime();
-                                u.Hour = ndt;
+                                u.Hour = hourStart;
                                 // Same hour: the whole gap goes to that hour, for example 10:10 to
                                 // 10:40 adds 30 minutes.
                                 TimeSpan r = now - dt;
-                                u.HourDownTime = hhh + (int)r.TotalMinutes;
-                                hhh = 0;
+                                u.HourDownTime = storedDownMinutes + (int)r.TotalMinutes;
+                                storedDownMinutes = 0;
                                 conn.Execute(insertsql, u);
                             }
                         }
@@ -621,14 +621,14 @@ VALUES
                     using (IDbConnection conn = new SqlConnection(string.Format(Config.Instance.CcsDbString, Config.Instance.ContorlCenterIp)))
                     {
                         string sql = string.Format(@"INSERT INTO [dbo].[Cell{0}]([AlgorithmNameEn], [DefectNameEn], [NameCn], [DateTime], [CellId], [Quality]) VALUES (@AlgorithmNameEn, @DefectNameEn, @NameCn, @DateTime, @CellId, @Quality)", Config.Instance.IntLineNumber.ToString().PadLeft(3, '0'));
-                        CcsCell cCcsCell = new CcsCell();
-                        cCcsCell.AlgorithmNameEn = cell.AlgorithmNameEn == null ? "" : cell.AlgorithmNameEn;
-                        cCcsCell.DefectNameEn = cell.Remark == null ? "" : cell.Remark;
-                        cCcsCell.NameCn = "";
-                        cCcsCell.DateTime = cell.DateTime;
-                        cCcsCell.CellId = cell.CellId;
-                        cCcsCell.Quality = cell.Quality;
-                        conn.Execute(sql, cCcsCell);
+                        CcsCell ccsCell = new CcsCell();
+                        ccsCell.AlgorithmNameEn = cell.AlgorithmNameEn == null ? "" : cell.AlgorithmNameEn;
+                        ccsCell.DefectNameEn = cell.Remark == null ? "" : cell.Remark;
+                        ccsCell.NameCn = "";
+                        ccsCell.DateTime = cell.DateTime;
+                        ccsCell.CellId = cell.CellId;
+                        ccsCell.Quality = cell.Quality;
+                        conn.Execute(sql, ccsCell);
                     }
                 }
                 catch (Exception e)
