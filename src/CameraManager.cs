@@ -59,8 +59,7 @@ namespace FennoTor.Halcon
             if (index < 0) return;
             if (index < Cameras.Count)
             {
-                var camera = Cameras[index];
-                FrontCamera = camera;
+                FrontCamera = Cameras[index];
             }
         }
 
@@ -69,8 +68,7 @@ namespace FennoTor.Halcon
             if (index < 0) return;
             if (index < Cameras.Count)
             {
-                var camera = Cameras[index];
-                BackCamera = camera;
+                BackCamera = Cameras[index];
             }
         }
 

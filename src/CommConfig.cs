@@ -36,8 +36,7 @@ namespace FennoTor.Halcon
 
         public static bool LoadConfig()
         {
-            var path=ConfigPath;
-            return LoadConfig(path);
+            return LoadConfig(ConfigPath);
         }
 
         public static bool LoadConfig(string path)
@@ -303,8 +302,7 @@ namespace FennoTor.Halcon
         }
         public static bool SaveConfig()
         {
-            var path=ConfigPath;
-            return SaveConfig(path);
+            return SaveConfig(ConfigPath);
         }
 
         /// <summary>

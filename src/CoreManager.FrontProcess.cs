@@ -149,7 +149,7 @@ namespace FennoTor.Halcon
                     {
                         if (opDic.ContainsKey("Roi." + recipeForDetect.MainRoiFunction.DisplayName))
                         {
-                            cell.NgType = opDic["Roi." + recipeForDetect.MainRoiFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Roi." + recipeForDetect.MainRoiFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                            cell.NgType = opDic["Roi." + recipeForDetect.MainRoiFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Roi." + recipeForDetect.MainRoiFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                         }
 
                     }
@@ -213,11 +213,11 @@ namespace FennoTor.Halcon
                                 // assigned without a leading comma.
                                 if (cell.NgType == "")
                                 {
-                                    cell.NgType = opDic["Color." + recipeForDetect.MainColorFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Color." + recipeForDetect.MainColorFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                    cell.NgType = opDic["Color." + recipeForDetect.MainColorFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Color." + recipeForDetect.MainColorFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                 }
                                 else
                                 {
-                                    cell.NgType += ("," + opDic["Color." + recipeForDetect.MainColorFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Color." + recipeForDetect.MainColorFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                    cell.NgType += ("," + opDic["Color." + recipeForDetect.MainColorFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Color." + recipeForDetect.MainColorFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                 }
                             }
 
@@ -246,11 +246,10 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
                                 // Each thread works on its own clone of FrontRoiImage, so
                                 // detectors never share one HObject. The clone is disposed after
                                 // the detector returns.
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainPrintFunction?.Process(hObject, out cell.PrintImg, cell);
                                 // The NG flag is read only after Process has set it on the shared
                                 // cell. The code is appended only if opDic has an entry for
@@ -264,11 +263,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print." + recipeForDetect.MainPrintFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -301,8 +300,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainPrint2Function?.Process(hObject, out cell.PrintImg2, cell);
                                 if (cell.Print2NG)
                                 {
@@ -311,11 +309,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Print2." + recipeForDetect.MainPrint2Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -344,8 +342,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainCAFunction?.Process(hObject, out cell.CAImg, cell);
                                 if (cell.CANG)
                                 {
@@ -354,11 +351,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["CA." + recipeForDetect.MainCAFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -388,8 +385,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainChippingFunction?.Process(hObject, out cell.ChippingImg, cell);
                                 if (cell.ChippingNG)
                                 {
@@ -398,11 +394,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chipping." + recipeForDetect.MainChippingFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -432,8 +428,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainBackgroundFunction?.Process(hObject, out cell.BackgroundImg, cell);
                                 if (cell.BackgroundNG)
                                 {
@@ -442,11 +437,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Background." + recipeForDetect.MainBackgroundFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -475,8 +470,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainChamferFunction?.Process(hObject, out cell.ChamferImg, cell);
                                 if (cell.ChamferNG)
                                 {
@@ -485,11 +479,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Chamfer." + recipeForDetect.MainChamferFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -518,8 +512,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainLightStainFunction.Process(hObject, out cell.StainImg, cell);
                                 if (cell.SurfaceNG)
                                 {
@@ -528,11 +521,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["LightStain." + recipeForDetect.MainLightStainFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -562,8 +555,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainDarkStainFunction?.Process(hObject, out cell.StainImg2, cell);
                                 if (cell.DarkStainNG)
                                 {
@@ -572,11 +564,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["DarkStain." + recipeForDetect.MainDarkStainFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -605,8 +597,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainTemplateFunction?.Process(hObject, out cell.TemplateImg, cell);
                                 if (cell.TemplateNG)
                                 {
@@ -615,11 +606,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Template." + recipeForDetect.MainTemplateFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -649,8 +640,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainWhitePointFunction?.Process(hObject, out cell.WhitePointImg, cell);
                                 if (cell.WhitePointNG)
                                 {
@@ -659,11 +649,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["WhitePoint." + recipeForDetect.MainWhitePointFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -693,8 +683,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainFingerWidthFunction?.Process(hObject, out cell.FingerWidthImg, cell);
                                 if (cell.FingerWidthNG)
                                 {
@@ -704,11 +693,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["FingerWidth." + recipeForDetect.MainFingerWidthFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -738,8 +727,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainEdgeFunction?.Process(hObject, out cell.EdgeImg, cell);
                                 if (cell.EdgeNG)
                                 {
@@ -748,11 +736,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["Edge." + recipeForDetect.MainEdgeFunction.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -782,8 +770,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainSurfaceDetection1Function?.Process(hObject, out cell.SurfaceDetection1Img, cell);
                                 if (cell.SurfaceDetection1NG)
                                 {
@@ -792,11 +779,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection1." + recipeForDetect.MainSurfaceDetection1Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -826,8 +813,7 @@ namespace FennoTor.Halcon
                            {
                                try
                                {
-                                   HObject hObject = null;
-                                   hObject = cell.FrontRoiImage.Clone();
+                                   HObject hObject = cell.FrontRoiImage.Clone();
                                    recipeForDetect.MainSurfaceDetection2Function?.Process(hObject, out cell.SurfaceDetection2Img, cell);
                                    if (cell.SurfaceDetection2NG)
                                    {
@@ -836,11 +822,11 @@ namespace FennoTor.Halcon
                                            lock (cell)
                                            if (cell.NgType == "")
                                            {
-                                               cell.NgType = opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                               cell.NgType = opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                            }
                                            else
                                            {
-                                               cell.NgType += ("," + opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                               cell.NgType += ("," + opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection2." + recipeForDetect.MainSurfaceDetection2Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                            }
                                        }
 
@@ -870,8 +856,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainSurfaceDetection3Function?.Process(hObject, out cell.SurfaceDetection3Img, cell);
                                 if (cell.SurfaceDetection3NG)
                                 {
@@ -880,11 +865,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection3." + recipeForDetect.MainSurfaceDetection3Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -914,8 +899,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainSurfaceDetection4Function?.Process(hObject, out cell.SurfaceDetection4Img, cell);
                                 if (cell.SurfaceDetection4NG)
                                 {
@@ -924,11 +908,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection4." + recipeForDetect.MainSurfaceDetection4Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -958,8 +942,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainSurfaceDetection5Function?.Process(hObject, out cell.SurfaceDetection5Img, cell);
                                 if (cell.SurfaceDetection5NG)
                                 {
@@ -968,11 +951,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection5." + recipeForDetect.MainSurfaceDetection5Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -1002,8 +985,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainSurfaceDetection6Function?.Process(hObject, out cell.SurfaceDetection6Img, cell);
                                 // Here the opDic lookup comes before the NG test. The result is
                                 // the same as in the other detectors: a code is added only when
@@ -1015,11 +997,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection6." + recipeForDetect.MainSurfaceDetection6Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -1049,8 +1031,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainSurfaceDetection7Function?.Process(hObject, out cell.SurfaceDetection7Img, cell);
                                 if (cell.SurfaceDetection7NG)
                                 {
@@ -1059,11 +1040,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection7." + recipeForDetect.MainSurfaceDetection7Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -1093,8 +1074,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainSurfaceDetection8Function?.Process(hObject, out cell.SurfaceDetection8Img, cell);
                                 if (cell.SurfaceDetection8NG)
                                 {
@@ -1103,11 +1083,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection8." + recipeForDetect.MainSurfaceDetection8Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -1137,8 +1117,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainSurfaceDetection9Function?.Process(hObject, out cell.SurfaceDetection9Img, cell);
                                 if (cell.SurfaceDetection9NG)
                                 {
@@ -1147,11 +1126,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection9." + recipeForDetect.MainSurfaceDetection9Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -1182,8 +1161,7 @@ namespace FennoTor.Halcon
                         {
                             try
                             {
-                                HObject hObject = null;
-                                hObject = cell.FrontRoiImage.Clone();
+                                HObject hObject = cell.FrontRoiImage.Clone();
                                 recipeForDetect.MainSurfaceDetection10Function?.Process(hObject, out cell.SurfaceDetection10Img, cell);
                                 if (cell.SurfaceDetection10NG)
                                 {
@@ -1192,11 +1170,11 @@ namespace FennoTor.Halcon
                                         lock (cell)
                                         if (cell.NgType == "")
                                         {
-                                            cell.NgType = opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0');
+                                            cell.NgType = opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].Split('|')[1].PadLeft(3, '0');
                                         }
                                         else
                                         {
-                                            cell.NgType += ("," + opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].ToString().Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].ToString().Split('|')[1].PadLeft(3, '0'));
+                                            cell.NgType += ("," + opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].Split('|')[0].PadLeft(3, '0') + "|" + opDic["SurfaceDetection10." + recipeForDetect.MainSurfaceDetection10Function.DisplayName].Split('|')[1].PadLeft(3, '0'));
                                         }
                                     }
 
@@ -1892,8 +1870,7 @@ namespace FennoTor.Halcon
                         if (cell.NgType.Length > 0)
                         {
                             //多个NG取最小 
-                            string[] strArr = new string[0];
-                            strArr = cell.NgType.Split(',');
+                            string[] strArr = cell.NgType.Split(',');
 
                             List<string> PriorityStr = new List<string>();
                             foreach (string str in strArr)

@@ -543,8 +543,7 @@ namespace FennoTor.Halcon
                     while (queue.Count > 0)
                     {
                         AsyncProcessImage useImage = null;
-                        var b = queue.TryDequeue(out useImage);
-                        if (b)
+                        if (queue.TryDequeue(out useImage))
                         {
                             Log.Debug("FrontProcess ID = " + useImage.imageId, "MakeNewAsyncProcess");
                             var tempCell = new Cell()

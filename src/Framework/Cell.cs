@@ -349,13 +349,9 @@ namespace FennoTor.Halcon.Framework
         /// <returns></returns>
         public Cell Clone(Cell cell)
         {
-            // This new Cell is discarded at once, because the next line replaces r with the object
-            // Mapper builds.
-            Cell r = new Cell();
             // Only public properties are copied, and reference properties such as Positions and
             // ByteData1 end up shared with the source instead of duplicated.
-            r = Mapper<Cell, Cell>(cell);
-            return r;
+            return Mapper<Cell, Cell>(cell);
         }
         /// <summary>
         /// 浅拷贝,效率高，没有递归

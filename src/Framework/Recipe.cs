@@ -83,32 +83,32 @@ namespace FennoTor.Halcon.Framework
             try
             {
                 //模块化初始化，每个模块有init方法
-                ((MainRoiFunction == null) ? null : MainRoiFunction)?.Init();
-                ((MainColorFunction == null) ? null : MainColorFunction)?.Init();
-                ((MainCAFunction == null) ? null : MainCAFunction)?.Init();
-                ((MainInpaintingFunction == null) ? null : MainInpaintingFunction)?.Init();
-                ((MainPrintFunction == null) ? null : MainPrintFunction)?.Init();
-                ((MainPrint2Function == null) ? null : MainPrint2Function)?.Init();
-                ((MainLightStainFunction == null) ? null : MainLightStainFunction)?.Init();
-                ((MainDarkStainFunction == null) ? null : MainDarkStainFunction)?.Init();
-                ((MainChamferFunction == null) ? null : MainChamferFunction)?.Init();
-                ((MainBackgroundFunction == null) ? null : MainBackgroundFunction)?.Init();
-                ((MainChippingFunction == null) ? null : MainChippingFunction)?.Init();
-                ((MainTemplateFunction == null) ? null : MainTemplateFunction)?.Init();
-                ((MainWhitePointFunction == null) ? null : MainWhitePointFunction)?.Init();
-                ((MainFingerWidthFunction == null) ? null : MainFingerWidthFunction)?.Init();
-                ((MainEdgeFunction == null) ? null : MainEdgeFunction)?.Init();
+                MainRoiFunction?.Init();
+                MainColorFunction?.Init();
+                MainCAFunction?.Init();
+                MainInpaintingFunction?.Init();
+                MainPrintFunction?.Init();
+                MainPrint2Function?.Init();
+                MainLightStainFunction?.Init();
+                MainDarkStainFunction?.Init();
+                MainChamferFunction?.Init();
+                MainBackgroundFunction?.Init();
+                MainChippingFunction?.Init();
+                MainTemplateFunction?.Init();
+                MainWhitePointFunction?.Init();
+                MainFingerWidthFunction?.Init();
+                MainEdgeFunction?.Init();
 
-                ((MainSurfaceDetection1Function == null) ? null : MainSurfaceDetection1Function)?.Init();
-                ((MainSurfaceDetection2Function == null) ? null : MainSurfaceDetection2Function)?.Init();
-                ((MainSurfaceDetection3Function == null) ? null : MainSurfaceDetection3Function)?.Init();
-                ((MainSurfaceDetection4Function == null) ? null : MainSurfaceDetection4Function)?.Init();
-                ((MainSurfaceDetection5Function == null) ? null : MainSurfaceDetection5Function)?.Init();
-                ((MainSurfaceDetection6Function == null) ? null : MainSurfaceDetection6Function)?.Init();
-                ((MainSurfaceDetection7Function == null) ? null : MainSurfaceDetection7Function)?.Init();
-                ((MainSurfaceDetection8Function == null) ? null : MainSurfaceDetection8Function)?.Init();
-                ((MainSurfaceDetection9Function == null) ? null : MainSurfaceDetection9Function)?.Init();
-                ((MainSurfaceDetection10Function == null) ? null : MainSurfaceDetection10Function)?.Init();
+                MainSurfaceDetection1Function?.Init();
+                MainSurfaceDetection2Function?.Init();
+                MainSurfaceDetection3Function?.Init();
+                MainSurfaceDetection4Function?.Init();
+                MainSurfaceDetection5Function?.Init();
+                MainSurfaceDetection6Function?.Init();
+                MainSurfaceDetection7Function?.Init();
+                MainSurfaceDetection8Function?.Init();
+                MainSurfaceDetection9Function?.Init();
+                MainSurfaceDetection10Function?.Init();
 
             }
             catch (Exception)
@@ -174,12 +174,12 @@ namespace FennoTor.Halcon.Framework
             try
             {
                 //模块化初始化，每个模块有init方法
-                ((MainRoiFunction == null) ? null : MainRoiFunction)?.Init();
-                ((MainCoatFunction == null) ? null : MainCoatFunction)?.Init();
-                ((MainLightStainFunction == null) ? null : MainLightStainFunction)?.Init();
-                ((MainDarkStainFunction == null) ? null : MainDarkStainFunction)?.Init();
-                ((MainSilverFunction == null) ? null : MainSilverFunction)?.Init();
-                ((MainTemplateFunction == null) ? null : MainTemplateFunction)?.Init();
+                MainRoiFunction?.Init();
+                MainCoatFunction?.Init();
+                MainLightStainFunction?.Init();
+                MainDarkStainFunction?.Init();
+                MainSilverFunction?.Init();
+                MainTemplateFunction?.Init();
             }
             catch (Exception)
             {
