@@ -307,7 +307,7 @@ namespace FennoTor.Halcon {
             // Before 08:30 the date is moved back one day, so images taken after midnight go into
             // the folder of the day the shift started. Example: 02:15 on the 6th files under the
             // 5th.
-            if (now.TimeOfDay < DateTime.Parse("08:30").TimeOfDay) {
+            if (now.TimeOfDay < Constant.Constants.DayTime.TimeOfDay) {
                 now = now.AddDays(-1);
             }
 

@@ -46,7 +46,7 @@ namespace FennoTor.Halcon
                 IsHarddiskFull = false;
                 string filePath = null;
 
-                if (now.TimeOfDay < DateTime.Parse("08:30").TimeOfDay)
+                if (now.TimeOfDay < Constant.Constants.DayTime.TimeOfDay)
                 {
                     now = now.AddDays(-1.0);//减一天
                 }

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Dapper;
 using Microsoft.ApplicationBlocks.Data;
-using Dapper;
 using FennoTor.Halcon.Framework;
 using FennoTor.Halcon.Utility.Logging;
 using FennoTor.Halcon.Model;
